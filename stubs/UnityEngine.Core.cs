@@ -48,6 +48,18 @@ namespace UnityEngine
             go._dontDestroyOnLoad = true;
         }
 
+        /// <summary>The components of that type on active objects, in the order the objects were made.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            var list = new List<T>();
+            foreach (var go in EngineLoop._objects)
+            {
+                if (!go.activeInHierarchy) { continue; }
+                foreach (var c in go._components) { if (c is T t) { list.Add(t); } }
+            }
+            return list.ToArray();
+        }
+
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
@@ -103,19 +115,34 @@ namespace UnityEngine
             return go;
         }
 
-        static void CopySerialized(Component src, Component dst, Dictionary<Object, Object> map)
+        /// <summary>The fields the engine serializes: public or [SerializeField], not delegates.</summary>
+        internal static IEnumerable<FieldInfo> SerializedFields(System.Type type)
         {
-            for (var t = src.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            for (var t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly;
-                    if (serialized && !typeof(System.Delegate).IsAssignableFrom(f.FieldType))
-                    {
-                        f.SetValue(dst, MapValue(f.GetValue(src), map));
-                    }
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly
+                        && !typeof(System.Delegate).IsAssignableFrom(f.FieldType)) { yield return f; }
                 }
             }
+        }
+
+        /// <summary>As a scene file gives them: serialized strings, arrays and lists are never null.</summary>
+        internal static void DefaultSerialized(Component c)
+        {
+            foreach (var f in SerializedFields(c.GetType()))
+            {
+                if (f.GetValue(c) != null) { continue; }
+                if (f.FieldType == typeof(string)) { f.SetValue(c, ""); }
+                else if (f.FieldType.IsArray) { f.SetValue(c, System.Array.CreateInstance(f.FieldType.GetElementType(), 0)); }
+                else if (f.FieldType.IsGenericType && typeof(IList).IsAssignableFrom(f.FieldType)) { f.SetValue(c, System.Activator.CreateInstance(f.FieldType)); }
+            }
+        }
+
+        static void CopySerialized(Component src, Component dst, Dictionary<Object, Object> map)
+        {
+            foreach (var f in SerializedFields(src.GetType())) { f.SetValue(dst, MapValue(f.GetValue(src), map)); }
         }
 
         static object MapValue(object value, Dictionary<Object, Object> map)
@@ -144,6 +171,7 @@ namespace UnityEngine
         internal bool _dontDestroyOnLoad;
         public int layer;
         public Transform transform { get; }
+        public GameObject gameObject => this;
 
         public GameObject(string name = "GameObject", params System.Type[] components)
         {
@@ -178,6 +206,7 @@ namespace UnityEngine
             var c = (Component)System.Activator.CreateInstance(type, true);
             c._gameObject = this;
             _components.Add(c);
+            DefaultSerialized(c);
             if (activeInHierarchy && !EngineLoop._building && c is Behaviour b) { EngineLoop.Enable(b); }
             return c;
         }
@@ -189,6 +218,15 @@ namespace UnityEngine
                 if (!c._destroyed && c is T t) { return t; }
             }
             return default;
+        }
+
+        public Component GetComponent(System.Type type)
+        {
+            foreach (var c in _components)
+            {
+                if (!c._destroyed && type.IsInstanceOfType(c)) { return c; }
+            }
+            return null;
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
@@ -282,6 +320,7 @@ namespace UnityEngine
         public Transform parent { get => _parent; set => SetParent(value); }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
+        public Transform Find(string n) => _children.Find(c => c.name == n);
         public IEnumerator GetEnumerator() => new List<Transform>(_children).GetEnumerator();
 
         public void SetParent(Transform p, bool worldPositionStays = true)

@@ -105,7 +105,7 @@ namespace UnityEngine
                 }
             }
 
-            var now = new HashSet<(Collider2D, Collider2D)>();
+            var now = new List<(Collider2D, Collider2D)>();
             for (int i = 0; i < colliders.Count; i++)
             {
                 for (int j = i + 1; j < colliders.Count; j++)
@@ -120,18 +120,22 @@ namespace UnityEngine
             }
             foreach (var pair in new List<(Collider2D, Collider2D)>(_contacts))
             {
-                if (!now.Contains(pair) && !(now.Contains((pair.Item2, pair.Item1))))
+                if (!now.Contains(pair))
                 {
                     _contacts.Remove(pair);
                     Notify(pair.Item1, pair.Item2, false);
                 }
             }
-            foreach (var pair in now)
+            // Trigger contacts go first, so a shot that collides finds its target already in range.
+            foreach (bool triggers in new[] { true, false })
             {
-                if (!_contacts.Contains(pair) && !_contacts.Contains((pair.Item2, pair.Item1)))
+                foreach (var pair in now)
                 {
-                    _contacts.Add(pair);
-                    Notify(pair.Item1, pair.Item2, true);
+                    if ((pair.Item1.isTrigger || pair.Item2.isTrigger) == triggers && !_contacts.Contains(pair))
+                    {
+                        _contacts.Add(pair);
+                        Notify(pair.Item1, pair.Item2, true);
+                    }
                 }
             }
         }

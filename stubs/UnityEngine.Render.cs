@@ -147,12 +147,14 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public float fillAmount = 1f;
+        float _fillAmount = 1f;
+        public float fillAmount { get => _fillAmount; set => _fillAmount = Mathf.Clamp01(value); }
     }
 
     public class Slider : Behaviour
     {
-        public float value;
+        float _value;
+        public float value { get => _value; set => _value = Mathf.Clamp01(value); }
     }
 
     public class Button : Behaviour
