@@ -86,10 +86,10 @@ public static class Host
     public static List<string> Show()
     {
         var lines = new List<string>();
-        foreach (var text in Find<Text>()) { lines.Add("text " + text.name + ": " + text.text.Replace("\n", "\\n")); }
-        foreach (var button in Find<Button>()) { lines.Add("button " + button.name); }
-        foreach (var slider in Find<Slider>()) { lines.Add("slider " + slider.name + ": " + F(slider.value)); }
-        foreach (var image in Find<Image>())
+        foreach (var text in Find<Text>().FindAll(Visible)) { lines.Add("text " + text.name + ": " + text.text.Replace("\n", "\\n")); }
+        foreach (var button in Find<Button>().FindAll(Visible)) { lines.Add("button " + button.name); }
+        foreach (var slider in Find<Slider>().FindAll(Visible)) { lines.Add("slider " + slider.name + ": " + F(slider.value)); }
+        foreach (var image in Find<Image>().FindAll(Visible))
         {
             if (image.name.StartsWith("_img")) { lines.Add("fill " + image.name + ": " + F(image.fillAmount)); }
         }
@@ -110,6 +110,17 @@ public static class Host
             }
         }
         return lines;
+    }
+
+    /// <summary>Not faded out: no CanvasGroup above it at alpha 0.</summary>
+    static bool Visible(Component c)
+    {
+        for (var t = c.transform; t != null; t = t.parent)
+        {
+            var group = t.GetComponent<CanvasGroup>();
+            if (group != null && group.alpha <= 0f) { return false; }
+        }
+        return true;
     }
 
     static string F(float f) => f.ToString("0.00", CultureInfo.InvariantCulture);
