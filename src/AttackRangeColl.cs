@@ -85,9 +85,4 @@ public class AttackRangeColl : MonoBehaviour
             _unitList.Remove(unit);
         }
     }
-
-    void OnDisable()
-    {
-        ClearList();
-    }
 }
