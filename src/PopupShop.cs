@@ -55,7 +55,6 @@ public class PopupShop : MonoBehaviour
                 item._rate = 7;
                 MNData.instance.AddItem(item);
             }
-            PopupItem._instance.RefreshUI();
             gameObject.SetActive(false);
             _itemPopup.SetActive(true);
             MNData.instance.SaveData();
