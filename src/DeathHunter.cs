@@ -15,10 +15,10 @@ public class DeathHunter : UnitEnemy
         float plusPower = 2f;
         int maxNum = 3;
         // Skin "02" fires 2 projectiles and every other skin fires 3.
-        if(_spine.initialSkinName == "02")
+        if(_spine.skeleton.Skin?.Name == "02")
         {
             maxNum = 2;
-        }else if(_spine.initialSkinName == "03")
+        }else if(_spine.skeleton.Skin?.Name == "03")
         {
             maxNum = 3;
         }

@@ -90,11 +90,14 @@ public class MNData : MonoBehaviour
         SaveData();
     }
 
+    /// <summary>
+    /// On reaching a stage: the best stage is the highest one cleared, the one before it.
+    /// </summary>
     public void SetStageData()
     {
-        if (_bossMode == -1 && MNBattle.instance._stageNo > _bestStage)
+        if (_bossMode == -1 && MNBattle.instance._stageNo - 1 > _bestStage)
         {
-            _bestStage = MNBattle.instance._stageNo;
+            _bestStage = MNBattle.instance._stageNo - 1;
         }
         SaveData();
     }

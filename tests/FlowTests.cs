@@ -10,16 +10,12 @@ public class FlowTests : GameTest
     static List<Item> Bag => MNData.instance._myItemSlotList;
     static int Gems => Bag.FindAll(x => !x.IsNull()).Count;
 
-    static void Until(System.Func<bool> done)
-    {
-        for (int i = 0; i < 150 && !done(); i++) { Host.Wait(0.1f); }
-        Assert.True(done());
-    }
+    static void Await(System.Func<bool> done) => Assert.True(Until(done, 15f));
 
     static void Die()
     {
         bool dead = false;
-        Until(() => dead = dead || B._myUnit.BeHit(new HitInfo { _damage = 9999 }));
+        Await(() => dead = dead || B._myUnit.BeHit(new HitInfo { _damage = 9999 }));
     }
 
     static void Pick() => Click(Buttons("OnClickSkill")[0]);
@@ -52,18 +48,18 @@ public class FlowTests : GameTest
     {
         Boot();
         StartStageOne();
-        Until(() => B.myExp > 0);
+        Await(() => B.myExp > 0);
         Host.Wait(0.6f);
         Assert.Equal("Lv.1", Text("_txtLv"));
         Assert.Contains("slider _sldExp: 0.33", Host.Show());
         B.lv = 12;
         B.myExp = B.GetNeedExp() - 10;
-        Until(() => B._stageNo == 2);
+        Await(() => B._stageNo == 2);
         Assert.Equal("最高Lv.13", Text("_txtLv"));
         Assert.Contains("slider _sldExp: 1.00", Host.Show());
         Assert.Equal("LEVEL UP", Text("_goLevelUp"));
         Assert.Empty(Buttons("OnClickSkill"));
-        Until(() => B._enemyList.Count == 1);
+        Await(() => B._enemyList.Count == 1);
         Assert.Equal(13, B.lv);
         Assert.Equal(0, B.myExp);
     }
@@ -75,7 +71,7 @@ public class FlowTests : GameTest
         StartStageOne();
         B._stageNo = 5;
         B.myExp = 15;
-        Until(() => Buttons("OnClickSkill").Count == 3);
+        Await(() => Buttons("OnClickSkill").Count == 3);
         Assert.Equal(2, B.lv);
         Host.Wait(1f);
         Assert.False(Shown("OnClickGoblin"));
@@ -96,7 +92,7 @@ public class FlowTests : GameTest
         Boot();
         StartStageOne();
         B._stageNo = 5;
-        Until(() => Shown("OnClickGoblin"));
+        Await(() => Shown("OnClickGoblin"));
         Assert.Equal(2, Buttons("OnClickGoblin").Count);
         Assert.Empty(B._enemyList);
         Click("OnClickGoblin");
@@ -155,7 +151,7 @@ public class FlowTests : GameTest
     {
         Boot();
         StartStageOne();
-        Host.Wait(0.5f);
+        Await(() => B._stageNo == 2);
         Click("OnClickRePlay");
         Assert.True(Shown("_btnStart"));
         Assert.Equal(Util.MIN_CAM_SIZE, Camera.main.orthographicSize);
@@ -270,7 +266,7 @@ public class FlowTests : GameTest
         Assert.Equal("Boss_DeathHunter", boss.name);
         Assert.Equal(150, boss._maxHp);
         boss.BeHit(new HitInfo { _damage = 9999 });
-        Until(() => Shown("_btnStart"));
+        Await(() => Shown("_btnStart"));
         Assert.Equal(-1, MNData.instance._bossMode);
         Assert.Equal("최고 스테이지 : <color=#FDA91A>0</color>", Text("_txtBaseStage"));
     }
@@ -367,6 +363,7 @@ public class FlowTests : GameTest
         Click("_btnStart");
         Host.Wait(1.2f);
         Pick();
+        Await(() => B._stageNo == 2);
         Host.Boot(SystemLanguage.Korean, _prefs);
         Assert.Equal("최고 스테이지 : <color=#FDA91A>1</color>", Text("_txtBaseStage"));
         Click("_goShopBtn");

@@ -27,6 +27,13 @@ public abstract class GameTest : System.IDisposable
     protected static List<string> Buttons(string prefix) =>
         Host.Find<Button>().ConvertAll(b => b.name).FindAll(n => n.StartsWith(prefix));
 
+    /// <summary>Plays frames until done holds or the seconds run out; whether it holds.</summary>
+    protected static bool Until(System.Func<bool> done, float seconds = 5f)
+    {
+        for (int i = 0; i < seconds * 60 && !done(); i++) { Host.Wait(1f / 60f); }
+        return done();
+    }
+
     protected static void Click(string button) => Assert.True(Host.Click(button), "no active button " + button);
 
     /// <summary>From the lobby to stage 1 without a skill: start, then the ads popup's cancel.</summary>
