@@ -302,7 +302,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform _parent;
         internal readonly List<Transform> _children = new List<Transform>();
@@ -318,10 +318,8 @@ namespace UnityEngine
         }
 
         public Transform parent { get => _parent; set => SetParent(value); }
-        public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
         public Transform Find(string n) => _children.Find(c => c.name == n);
-        public IEnumerator GetEnumerator() => new List<Transform>(_children).GetEnumerator();
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -344,12 +342,10 @@ namespace UnityEngine
 
         public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
-        public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
 
         /// <summary>Rotations are kept per transform and not composed through the parents.</summary>
         public Quaternion rotation { get => _localRotation; set => _localRotation = value; }
         public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-        public Vector3 right => Vector3.right;
 
         /// <summary>A child's world position goes through its parents' positions and scales.</summary>
         public Vector3 position
@@ -596,20 +592,16 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
-            frameCount++;
             unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
-            unscaledTime += dt;
         }
     }
 
-    public enum KeyCode { None, A, D, S, W, Space }
+    public enum KeyCode { None, A, D, W }
 
     public static class Input
     {
@@ -642,7 +634,7 @@ namespace UnityEngine
         }
     }
 
-    public enum SystemLanguage { Unknown, English, Korean, Chinese, ChineseSimplified }
+    public enum SystemLanguage { English, Korean, Chinese }
 
     public static class Application
     {
@@ -691,8 +683,6 @@ namespace UnityEngine
             Values.TryGetValue(key, out var s) && int.TryParse(s, out var v) ? v : defaultValue;
         public static void SetString(string key, string value) => Values[key] = value;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var s) ? s : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {

@@ -30,11 +30,9 @@ namespace UnityEngine
     {
         public Vector2 velocity;
         public float gravityScale = 1f;
-        public float mass = 1f;
         public bool freezeRotation;
-        public bool isKinematic;
 
-        public void AddForce(Vector2 force) => velocity += force / mass * EngineLoop.FrameTime;
+        public void AddForce(Vector2 force) => velocity += force * EngineLoop.FrameTime;
     }
 
     public class Collision2D
@@ -76,7 +74,7 @@ namespace UnityEngine
                 foreach (var c in go._components)
                 {
                     if (c is Collider2D col && col.enabled && !col._destroyed) { colliders.Add(col); }
-                    if (c is Rigidbody2D rb && !rb.isKinematic && !rb._destroyed) { bodies.Add(rb); }
+                    if (c is Rigidbody2D rb && !rb._destroyed) { bodies.Add(rb); }
                 }
             }
             var attached = new Dictionary<Collider2D, Rigidbody2D>();

@@ -72,7 +72,6 @@ namespace UnityEngine
         readonly Dictionary<int, object> _values = new Dictionary<int, object>();
         public void SetColor(int nameId, Color value) => _values[nameId] = value;
         public void SetFloat(int nameId, float value) => _values[nameId] = value;
-        public Color GetColor(int nameId) => _values.TryGetValue(nameId, out var v) && v is Color c ? c : Color.clear;
         public float GetFloat(int nameId) => _values.TryGetValue(nameId, out var v) && v is float f ? f : 0f;
 
         internal void CopyFrom(MaterialPropertyBlock other)
@@ -124,7 +123,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke()
         {
             foreach (var l in _listeners.ToArray()) { l(); }
