@@ -13,7 +13,6 @@ public class BattleTests : GameTest
     static UnitEntity Unit(string name) => B._enemyList.Find(u => u.name == name);
     static int Count<T>(string name = null) where T : Behaviour => Host.Find<T>().Count(c => name == null || c.name == name);
 
-
     static void StartAt(int stage)
     {
         Click("_btnStart");
