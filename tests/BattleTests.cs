@@ -13,6 +13,14 @@ public class BattleTests : GameTest
     static UnitEntity Unit(string name) => B._enemyList.Find(u => u.name == name);
     static int Count<T>(string name = null) where T : Behaviour => Host.Find<T>().Count(c => name == null || c.name == name);
 
+    /// <summary>From the lobby to the skill pick, unlocked by the reward ad.</summary>
+    static void UnlockPick()
+    {
+        Click("_btnStart");
+        Host.Wait(1.2f);
+        Click("OnClickShowAdsSkill");
+    }
+
     static void StartAt(int stage)
     {
         Click("_btnStart");
@@ -65,9 +73,7 @@ public class BattleTests : GameTest
     public void Reward_ad_unlocks_the_pick_and_cancel_starts_stage_one_bare()
     {
         Boot();
-        Click("_btnStart");
-        Host.Wait(1.2f);
-        Click("OnClickShowAdsSkill");
+        UnlockPick();
         Assert.False(Shown("OnClickCancel"));
         Assert.Equal(3, Buttons("OnClickSkill").Count);
         Assert.Empty(B._enemyList);
@@ -83,9 +89,7 @@ public class BattleTests : GameTest
     public void Skill_pick_changes_the_hero_and_starts_stage_one()
     {
         Boot();
-        Click("_btnStart");
-        Host.Wait(1.2f);
-        Click("OnClickShowAdsSkill");
+        UnlockPick();
         Click("OnClickSkillDamage");
         Assert.Empty(Buttons("OnClickSkill"));
         Assert.Equal(2, B._enemyList.Count);
@@ -97,9 +101,7 @@ public class BattleTests : GameTest
     public void Picked_skills_never_come_back()
     {
         Boot();
-        Click("_btnStart");
-        Host.Wait(1.2f);
-        Click("OnClickShowAdsSkill");
+        UnlockPick();
         B.myExp = 10000;
         var picked = new List<string>();
         while (picked.Count < 7 && Until(() => Buttons("OnClickSkill").Count > 0, 6f))
