@@ -391,6 +391,7 @@ public class CvsBattle : MonoBehaviour
 
     public void RefreshExp()
     {
+        DOTween.Kill("Exp");
         // From level 13 up the bar is pinned full and the label marks the level as maximum.
         if(MNBattle.instance.lv >= 13)
         {
@@ -405,7 +406,7 @@ public class CvsBattle : MonoBehaviour
             {
                 // For example 30 exp with 120 needed gives a slider value of 0.25.
                 float ratio = (float)MNBattle.instance.myExp / (float)MNBattle.instance.GetNeedExp() * 1.0f;
-                _sldExp.DOValue(ratio, 0.5f);
+                _sldExp.DOValue(ratio, 0.5f).SetId("Exp");
             }
             _txtLv.text = "Lv." + MNBattle.instance.lv;
         }

@@ -53,14 +53,18 @@ public class FlowTests : GameTest
         Assert.Equal("Lv.1", Text("_txtLv"));
         Assert.Contains("slider _sldExp: 0.33", Host.Show());
         B.lv = 12;
-        B.myExp = B.GetNeedExp() - 10;
+        B.myExp = B.GetNeedExp() - 30;
+        B._enemyList[0].BeHit(new HitInfo { _damage = 9999 });
         Await(() => B._stageNo == 2);
+        B._enemyList[0].BeHit(new HitInfo { _damage = 9999 });
+        Host.Wait(0.25f);
+        B._enemyList[1].BeHit(new HitInfo { _damage = 9999 });
+        Await(() => B.lv == 13);
+        Host.Wait(0.6f);
         Assert.Equal("最高Lv.13", Text("_txtLv"));
         Assert.Contains("slider _sldExp: 1.00", Host.Show());
         Assert.Equal("LEVEL UP", Text("_goLevelUp"));
         Assert.Empty(Buttons("OnClickSkill"));
-        Await(() => B._enemyList.Count == 1);
-        Assert.Equal(13, B.lv);
         Assert.Equal(0, B.myExp);
     }
 
