@@ -295,8 +295,8 @@ public class CvsBattle : MonoBehaviour
                 s = "";
             }
             // The one-time "all stages cleared" notice appears only on reaching stage 51 when the
-            // best stage is below 50.
-            if(MNBattle.instance._stageNo == 51 && MNData.instance._bestStage < 50)
+            // best stage is below 51.
+            if(MNBattle.instance._stageNo == 51 && MNData.instance._bestStage < 51)
             {
                 _txtStage.text = "<color=#FDA91A>" + MNBattle.instance._stageNo + "</color>" + s;
                 if(Application.systemLanguage == SystemLanguage.Korean && !_test)

@@ -93,7 +93,7 @@ public class DeathHunterProjectile : Projectile
                 scale = 1f;
             }
             float floatValue = (((temPos.y - _transform.position.y) * (_rotateValue / scale)));
-            if(Mathf.Abs(_transform.rotation.z - floatValue) > 20f)
+            if(Mathf.Abs(Mathf.DeltaAngle(_transform.eulerAngles.z, floatValue)) > 20f)
             {
                 floatValue *= 0.75f;
             }

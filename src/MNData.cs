@@ -91,13 +91,13 @@ public class MNData : MonoBehaviour
     }
 
     /// <summary>
-    /// On reaching a stage: the best stage is the highest one cleared, the one before it.
+    /// On reaching a stage: the best stage is the highest one reached.
     /// </summary>
     public void SetStageData()
     {
-        if (_bossMode == -1 && MNBattle.instance._stageNo - 1 > _bestStage)
+        if (_bossMode == -1 && MNBattle.instance._stageNo > _bestStage)
         {
-            _bestStage = MNBattle.instance._stageNo - 1;
+            _bestStage = MNBattle.instance._stageNo;
         }
         SaveData();
     }

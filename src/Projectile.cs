@@ -133,6 +133,7 @@ public class Projectile : MonoBehaviour
                 _targetUnitEntity = MNBattle.instance.GetNearTarget();
                 if(_targetUnitEntity == null || _targetUnitEntity.IsDeath()) {
                     _projectileType = eProjectileType.None;
+                    RemoveObject();
                     return;
                 }
             }
@@ -195,6 +196,7 @@ public class Projectile : MonoBehaviour
 
     public virtual void RemoveObject()
     {
+        _transform.DOKill();
         MNObjectPool.instance.PushToPool(_name, gameObject);
     }
     public virtual void HitEffect()

@@ -188,7 +188,7 @@ public class UnitHero : UnitEntity
         _hitInfo._fontColor = new Color(0.35f, 0.35f, 0.35f, 1f);
         _hitInfo._damage = (int)(_hitInfo._damage * 0.5f);
 
-        AttackProjectile(_hitInfo);
+        AttackProjectile(_hitInfo, true);
     }
 
     private HitInfo GetBaseHitInfo()

@@ -144,6 +144,7 @@ namespace DG.Tweening
 
         public static int Kill(object id) => KillWhere(t => Equals(t._id, id));
         public static int KillAll() => KillWhere(t => true);
+        internal static int KillTarget(Object target) => KillWhere(t => ReferenceEquals(t._target, target));
 
         static int KillWhere(System.Predicate<Tween> match)
         {
@@ -192,6 +193,8 @@ namespace DG.Tweening
             => local ? DOTween.Shortcut(o, () => o.localPosition, x => o.localPosition = x, end, d, lerp)
                 : DOTween.Shortcut(o, () => o.position, x => o.position = x, end, d, lerp);
 
+        /// <summary>Kills the tweens made on this component; none of them completes.</summary>
+        public static int DOKill(this Component t) => DOTween.KillTarget(t);
         public static Tweener DOFade(this CanvasGroup t, float endValue, float duration) => F(t, () => t.alpha, x => t.alpha = x, endValue, duration);
         public static Tweener DOFade(this SpriteRenderer t, float endValue, float duration)
             => F(t, () => t.color.a, x => { var c = t.color; c.a = x; t.color = c; }, endValue, duration);

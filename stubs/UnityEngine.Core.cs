@@ -345,6 +345,20 @@ namespace UnityEngine
 
         /// <summary>Rotations are kept per transform and not composed through the parents.</summary>
         public Quaternion rotation { get => _localRotation; set => _localRotation = value; }
+
+        /// <summary>The rotation as degrees from 0 to 360, split as Quaternion.Euler composes them (z, then x, then y).</summary>
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                var q = _localRotation;
+                double x = System.Math.Asin(Mathf.Clamp(-2f * (q.y * q.z - q.w * q.x), -1f, 1f));
+                double y = System.Math.Atan2(2f * (q.x * q.z + q.w * q.y), 1f - 2f * (q.x * q.x + q.y * q.y));
+                double z = System.Math.Atan2(2f * (q.x * q.y + q.w * q.z), 1f - 2f * (q.x * q.x + q.z * q.z));
+                System.Func<double, float> deg = r => (float)((r * 180.0 / System.Math.PI + 360.0) % 360.0);
+                return new Vector3(deg(x), deg(y), deg(z));
+            }
+        }
         public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
 
         /// <summary>A child's world position goes through its parents' positions and scales.</summary>

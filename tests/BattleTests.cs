@@ -304,7 +304,7 @@ public class BattleTests : GameTest
         Assert.True(Until(() => B._stageNo == 2, 10f));
         Assert.Equal("<color=#FDA91A>2</color>/50", Text("_txtStage"));
         Assert.Equal(2, B._enemyList.Count);
-        Assert.Equal(1, MNData.instance._bestStage);
+        Assert.Equal(2, MNData.instance._bestStage);
     }
 
     [Fact]
@@ -338,14 +338,14 @@ public class BattleTests : GameTest
     public void Stage_51_shows_the_all_cleared_notice_and_the_best_stage_is_kept()
     {
         Boot();
-        MNData.instance._bestStage = 49;
+        MNData.instance._bestStage = 50;
         StartAt(51);
         Assert.Equal("<color=#FDA91A>51</color>", Text("_txtStage"));
         string notice = Text("_txtNextStage");
         Host.Wait(1f);
         float alpha = CvsBattle.instance._cgNextStage.alpha;
         Boot();
-        Assert.Equal("최고 스테이지 : <color=#FDA91A>50</color>", Text("_txtBaseStage"));
+        Assert.Equal("최고 스테이지 : <color=#FDA91A>51</color>", Text("_txtBaseStage"));
         StartStageOne();
         Assert.Null(Text("_txtAttackDesc"));
         Assert.Equal("모든 스테이지 클리어 했습니다. 앞으로 무한 스테이지 입니다.", notice);

@@ -161,7 +161,7 @@ public class FlowTests : GameTest
         Assert.Equal(Util.MIN_CAM_SIZE, Camera.main.orthographicSize);
         Assert.Equal(1, B._stageNo);
         Assert.Empty(B._enemyList);
-        Assert.Equal("최고 스테이지 : <color=#FDA91A>1</color>", Text("_txtBaseStage"));
+        Assert.Equal("최고 스테이지 : <color=#FDA91A>2</color>", Text("_txtBaseStage"));
         StartStageOne();
         Assert.Equal(2, B._enemyList.Count);
         Assert.Equal("<color=#FDA91A>1</color>/50", Text("_txtStage"));
@@ -369,7 +369,7 @@ public class FlowTests : GameTest
         Pick();
         Await(() => B._stageNo == 2);
         Host.Boot(SystemLanguage.Korean, _prefs);
-        Assert.Equal("최고 스테이지 : <color=#FDA91A>1</color>", Text("_txtBaseStage"));
+        Assert.Equal("최고 스테이지 : <color=#FDA91A>2</color>", Text("_txtBaseStage"));
         Click("_goShopBtn");
         Assert.False(Shown("OnClickBuy1"));
         Click("OnClose");
